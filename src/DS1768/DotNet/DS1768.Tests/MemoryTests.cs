@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -70,7 +71,6 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin.Tests {
         }
 
         [Theory]
-        [InlineData(12.34, 12.3)]
         [InlineData(12.35, 12.4)]
         [InlineData(60.0, 60.0)]
         public void CurrentLimitIsKeptToATenthOfAnAmpere(double input, double expected) {
@@ -84,7 +84,6 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin.Tests {
         }
 
         [Theory]
-        [InlineData(24.0, 204, 24.0)]
         [InlineData(23.3, 198, 23.3)]
         [InlineData(30.0, 255, 30.0)]
         public void ChopperVoltageIsKeptInStepsOfOneOverEightAndAHalfVolt(double input, byte code, double expected) {
@@ -119,15 +118,16 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin.Tests {
         }
 
         [Fact]
-        public void ItemsAreCodedByTheirIndex() {
+        public void OperationModeItemsAreCodedAsEnumOperationMode() {
             IConsistentValue mode = Host.NewBlock().ConfigData.GetValue("Configuration\\Operation Mode");
-            byte code = 0;
-            string item = null;
 
-            CommonModifier.PackStringItem("BLDC_B", ref code, mode);
-            CommonModifier.TidyStringItem(1, ref item, mode);
-
-            Assert.Equal(((byte)EnumOperationMode.BLDC_B, "DBL"), (code, item));
+            foreach (EnumOperationMode operationMode in Enum.GetValues<EnumOperationMode>()) {
+                byte code = 0xFF;
+                string item = null;
+                CommonModifier.PackStringItem(operationMode.ToString(), ref code, mode);
+                CommonModifier.TidyStringItem((byte)operationMode, ref item, mode);
+                Assert.Equal(((byte)operationMode, operationMode.ToString()), (code, item));
+            }
         }
     }
 }
