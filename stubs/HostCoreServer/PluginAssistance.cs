@@ -83,7 +83,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
                 return;
             }
             int length = value.Definition.Pack(value).Length;
-            RapidProMemoryBlock block = memory.FirstOrDefault(block => block.Address <= address && address + length <= block.Address + block.Data.Length);
+            RapidProMemoryBlock block = memory.FirstOrDefault(candidate => candidate.Address <= address && address + length <= candidate.Address + candidate.Data.Length);
             if (block != null) {
                 workingValue.Value = value.Definition.Tidy(block.Data.Skip((int)(address - block.Address)).Take(length).ToArray(), value);
             }
