@@ -481,8 +481,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
         public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel1(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
-            String help = FormatChannelPath("Channel 1");
-            SetLowPassStatus(sender, help);
+            SetLowPassStatus(sender, FormatChannelPath("Channel 1"));
         }
 
         /// <summary>
@@ -492,8 +491,6 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
         public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel2(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
-            String help = FormatChannelPath("Channel 2");
-
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
                 // Get the selected operation mode
@@ -505,7 +502,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
                         break;
                     default:
                         // Set the ReadOnly property according to the enable status
-                        SetLowPassStatus(sender, help);
+                        SetLowPassStatus(sender, FormatChannelPath("Channel 2"));
                         break;
                 }
             }
@@ -538,11 +535,11 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// Helper method to set the low pass filter properties
         /// </summary>
         /// <param name="sender">The caller</param>
-        /// <param name="help">The path to the working value</param>
-        private static void SetLowPassStatus(object sender, String help) {
+        /// <param name="enablePath">The path to the low-pass filter enable flag</param>
+        private static void SetLowPassStatus(object sender, String enablePath) {
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
-                byte enableConfigurableValue = GetEnableStatus(currentElement, help);
+                byte enableConfigurableValue = GetEnableStatus(currentElement, enablePath);
                 SetLowPassStatus(currentElement, enableConfigurableValue);
             }
         }
@@ -558,10 +555,10 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// Helper method to query the current check status of the current working value 
         /// </summary>
         /// <param name="workingValue">The working value to get the check status from</param>
-        /// <param name="help">The path to the working value</param>
-        private static byte GetEnableStatus(IWorkingValue workingValue, String help) {
+        /// <param name="enablePath">The path to the low-pass filter enable flag</param>
+        private static byte GetEnableStatus(IWorkingValue workingValue, String enablePath) {
             IConsistentValue data;
-            workingValue.ConsistentElement.Root.TryGetValue(help, out data);
+            workingValue.ConsistentElement.Root.TryGetValue(enablePath, out data);
             byte enableConfigurableValue = 0x00;
             if (data.Value != null)
                 CommonModifier.PackCheckmark((bool)data.Value, ref enableConfigurableValue, data);
