@@ -275,9 +275,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         }
 
         public static void TidyChopperVoltage(byte input, ref double output, IConsistentValue actualValue) {
-            double i = input * (1 / 8.5);
-
-            output = Math.Round(i, 1);
+            output = Math.Round(input * (1 / 8.5), 1);
         }
         /// <summary>
         /// ActualTemperature settings.
@@ -591,7 +589,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
             byte channelMode = 0x00;
             IConsistentValue data;
             workingValue.ConsistentElement.Root.TryGetValue("Configuration\\Operation Mode", out data);
-            CommonModifier.PackStringItem((data.Value).ToString(), ref channelMode, data);
+            CommonModifier.PackStringItem(data.Value.ToString(), ref channelMode, data);
             return channelMode;
         }
 
@@ -609,7 +607,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
 
             if (workingValue != null) {
                 byte operationMode = 0x00;
-                CommonModifier.PackStringItem((workingValue.Value).ToString(), ref operationMode, (IConsistentValue)workingValue.ConsistentElement);
+                CommonModifier.PackStringItem(workingValue.Value.ToString(), ref operationMode, (IConsistentValue)workingValue.ConsistentElement);
 
                 IWorkingNode root;
 
@@ -731,7 +729,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
                     return;
                 }
 
-                IConsistentNode consistentRoot = (IConsistentNode)workingValue.ConsistentElement.Root;
+                IConsistentNode consistentRoot = workingValue.ConsistentElement.Root;
                 IConsistentValue ochSetup = consistentRoot.GetValue("Channel 1\\Configuration\\Output Driver Mode");
                 IConsistentValue clSetup = consistentRoot.GetValue("Channel 1\\Configuration\\Current Limit");
                 IConsistentValue ochSetupCh2 = consistentRoot.GetValue("Channel 2\\Configuration\\Output Driver Mode");
@@ -871,7 +869,7 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
                     return;
                 }
                 else {
-                    IConsistentNode consistentRoot = (IConsistentNode)workingValue.ConsistentElement.Root;
+                    IConsistentNode consistentRoot = workingValue.ConsistentElement.Root;
 
                     IConsistentValue lowpassFreqSetup;
                     IConsistentValue lowpassOrderSetup;
