@@ -334,8 +334,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The caller</param>
         /// <param name="args">The action arguments</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyTrueForSingleOrDoubleChannelMode(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyTrueForSingleOrDoubleChannelMode(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -360,8 +360,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The caller</param>
         /// <param name="args">The action arguments</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyTrueForDoubleChannelMode(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyTrueForDoubleChannelMode(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -385,8 +385,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The caller</param>
         /// <param name="args">The action arguments</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyTrueForSingleChannelMode(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyTrueForSingleChannelMode(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -412,8 +412,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The caller</param>
         /// <param name="args">The action arguments</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyFalseForBLDC_BMode(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyFalseForBLDC_BMode(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -435,8 +435,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// <summary>
         /// Actions dependent on the channel mode which is selected in the model
         /// </summary>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetRangeForCurrentLimit(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetRangeForCurrentLimit(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -456,8 +456,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// <summary>
         /// Actions dependent on the channel mode which is selected in the model
         /// </summary>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetRangeForCurrentLimitRange(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetRangeForCurrentLimitRange(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -477,8 +477,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// <summary>
         /// Actions dependent on the Enable Configurable Low-Pass Filter flag is checked in the model
         /// </summary>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel1(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel1(object sender, ActionEventArgs args) {
             SetLowPassStatus(sender, FormatChannelPath("Channel 1"));
         }
 
@@ -487,8 +487,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// Action is dependent on the enable status of the checked
         /// And on the channel mode
         /// </summary>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel2(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetReadOnlyForLowPassFilterIfWorkingCreatedChannel2(object sender, ActionEventArgs args) {
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
                 // Get the selected operation mode
@@ -509,8 +509,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// <summary>
         /// Actions dependent on the current mode of the module and not dependend on the checked status of the parent node
         /// </summary>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Getter)]
-        public static void SetInitialStateEnableLowPass(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Getter)]
+        public static void SetInitialStateEnableLowPass(object sender, ActionEventArgs args) {
             // Run some checks on the sender argument to ensure the execution of the action
             IWorkingValue currentElement = sender as IWorkingValue;
             if (currentElement != null) {
@@ -601,8 +601,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The working value whoch triggered this method</param>
         /// <param name="args">Additional event arguments</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Any)]
-        public static void SetAllReadOnlyAndEnabledWorkingValues(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Any)]
+        public static void SetAllReadOnlyAndEnabledWorkingValues(object sender, ActionEventArgs args) {
             var workingValue = sender as IWorkingValue;
 
             if (workingValue != null) {
@@ -826,8 +826,8 @@ namespace torneTec.HostCoreServer.HWSystem.Plugin {
         /// </summary>
         /// <param name="sender">The current working value</param>
         /// <param name="args">The event args</param>
-        [torneTec.HostCoreServer.DataModelActions.Action(ActionTarget.Any)]
-        public static void SetReadOnlyForLowPassFilterIfValueChanged(object sender, torneTec.HostCoreServer.DataModelActions.ActionEventArgs args) {
+        [Action(ActionTarget.Any)]
+        public static void SetReadOnlyForLowPassFilterIfValueChanged(object sender, ActionEventArgs args) {
 
             IWorkingValue workingValue = sender as IWorkingValue;
             if (workingValue != null) {
